@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text;
 using Undying.Platform;
 using Undying.Platform.Steam;
@@ -166,6 +167,11 @@ namespace Undying {
         #endregion
 
         private void WriteTxt(string content, bool init = false) {
+            if (init) {
+                File.WriteAllText(path, content + "\n");
+            } else {
+                File.AppendAllText(path, content + "\n");
+            }
         }
 
         private void onUserStatsReceived(UserStatsReceived_t pCallback) {

@@ -26,6 +26,11 @@ namespace Undying {
             } else {
                 Instance = this;
                 DontDestroyOnLoad(gameObject);
+                for (var i = 0; i < watermarkCount; i++) {
+                    var watermark = Instantiate(prefab, transform);
+                    watermark.SetText(PlatformInstance.Instance.UserService.GetUserInfo().GetUserId());
+                    _watermarks.Add(watermark);
+                }
             }
 
             _cooldown = new Cooldown(changePositionTime);
