@@ -17,7 +17,7 @@ namespace Undying {
         private SteamUserService _steamUserService;
 
         private Callback<UserStatsReceived_t> userStatsReceived;
-        private Callback<UserStatsStored_t> userStatesStored;
+        private Callback<UserStatsStored_t> userStatsStored;
         private Callback<UserAchievementStored_t> userAchievementStored_t;
 
         private TextAsset mTxt;
@@ -47,7 +47,7 @@ namespace Undying {
         static void Reload() {
             if (_instance != null) {
                 _instance.userStatsReceived.Dispose();
-                _instance.userStatesStored.Dispose();
+                _instance.userStatsStored.Dispose();
                 _instance.userAchievementStored_t.Dispose();
             }
 
@@ -85,7 +85,7 @@ namespace Undying {
 
         private void InitSteamAchievementService() {
             userStatsReceived = Callback<UserStatsReceived_t>.Create(onUserStatsReceived);
-            userStatesStored = Callback<UserStatsStored_t>.Create(onUserStatesStored);
+            userStatsStored = Callback<UserStatsStored_t>.Create(onUserStatsStored);
             userAchievementStored_t = Callback<UserAchievementStored_t>.Create(onUserAchievementStored);
 
             AchievementService.AchievementSuccess_ToPlatformImpl = AchievementSuccess;
@@ -181,7 +181,7 @@ namespace Undying {
             Debug.Log(content);
         }
 
-        private void onUserStatesStored(UserStatsStored_t pCallBack) {
+        private void onUserStatsStored(UserStatsStored_t pCallBack) {
             string content = "[SteamAchievement] User State Stored " + pCallBack.m_eResult;
 
             WriteTxt(content);
