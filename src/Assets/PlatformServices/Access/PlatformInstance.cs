@@ -18,7 +18,7 @@ namespace Undying {
 
         private Callback<UserStatsReceived_t> userStatsReceived;
         private Callback<UserStatsStored_t> userStatsStored;
-        private Callback<UserAchievementStored_t> userAchievementStored_t;
+        private Callback<UserAchievementStored_t> userAchievementStored;
 
         private TextAsset mTxt;
 
@@ -48,7 +48,7 @@ namespace Undying {
             if (_instance != null) {
                 _instance.userStatsReceived.Dispose();
                 _instance.userStatsStored.Dispose();
-                _instance.userAchievementStored_t.Dispose();
+                _instance.userAchievementStored.Dispose();
             }
 
             _instance = null;
@@ -86,7 +86,7 @@ namespace Undying {
         private void InitSteamAchievementService() {
             userStatsReceived = Callback<UserStatsReceived_t>.Create(onUserStatsReceived);
             userStatsStored = Callback<UserStatsStored_t>.Create(onUserStatsStored);
-            userAchievementStored_t = Callback<UserAchievementStored_t>.Create(onUserAchievementStored);
+            userAchievementStored = Callback<UserAchievementStored_t>.Create(onUserAchievementStored);
 
             AchievementService.AchievementSuccess_ToPlatformImpl = AchievementSuccess;
             AchievementService.UpdateRecordImpl = RecordUpdate;
